@@ -1,0 +1,3 @@
+namespace SpellCaster.Combat;
+
+public enum EnemyState { Idle, Chase, Dying }
