@@ -322,6 +322,7 @@ public class SpellGame : Game
                 break;
             case 6 when _shotTime > 4.2f:
                 _camera.Yaw = MathF.PI;
+                _camera.Update(_player.Position, 0f, 480f / 270f);
                 _spells.Cast(4, _camera, _player);
                 _shotPhase = 7;
                 break;

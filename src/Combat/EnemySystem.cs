@@ -8,8 +8,6 @@ using SpellCaster.World;
 
 namespace SpellCaster.Combat;
 
-public enum EnemyState { Idle, Chase, Dying }
-
 /// <summary>Mossy stone golem — grows from ruin floor earth. Spawn, chase, melee the player.</summary>
 public class Enemy
 {

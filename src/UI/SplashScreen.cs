@@ -150,7 +150,7 @@ public class SplashScreen
         var size = _font.MeasureString(text) * scale;
         // 240 is half of PixelRenderer.Width, so text is centred horizontally on the low-res
         // screen; y is the top of the text.
-        sb.DrawString(_font, text, new Vector2(240 - size.X / 2, y), color, 0, Vector2.Zero, scale, SpriteEffects.None, 0);
+        sb.DrawString(_font, text, new Vector2((int)(240 - size.X / 2), y), color, 0, Vector2.Zero, scale, SpriteEffects.None, 0);
     }
 
     // A small pixel-art sigil: a stepped glyph on a stand drawn out of squares.
