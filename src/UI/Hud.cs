@@ -72,8 +72,8 @@ public class Hud
 
         if (!player.Alive)
         {
-            MenuList.DrawCentered(sb, _font, "YOU HAVE FALLEN", H / 2 - 40, 2, new Color(250, 200, 170));
-            MenuList.DrawCentered(sb, _font, "returning to the courtyard...", H / 2 - 12, 1f, text);
+            MenuScreen.DrawCentered(sb, _font, "YOU HAVE FALLEN", H / 2 - 40, 2, new Color(250, 200, 170));
+            MenuScreen.DrawCentered(sb, _font, "returning to the courtyard...", H / 2 - 12, 1f, text);
         }
         sb.End();
     }

@@ -10,23 +10,12 @@ namespace SpellCaster.UI;
 /// Quit to the main menu. SpellGame stays paused after a switch, so the rows show the new values;
 /// pressing pause again resumes.
 /// </summary>
-public class PauseMenu
+public class PauseMenu : MenuScreen
 {
     /// <summary>The values after None follow the order of the rows.</summary>
     public enum Result { None, Resume, ToggleMode, ToggleFullscreen, Quit }
 
-    private readonly SpriteFont _font;
-    private readonly Texture2D _pixel, _glow;
-    private readonly MenuList _list = new();
-
-    public PauseMenu(GraphicsDevice gd, SpriteFont font)
-    {
-        _font = font;
-        _pixel = ProceduralTextures.White(gd);
-        _glow = ProceduralTextures.Glow(gd, 64);
-    }
-
-    public void Open() => _list.Selected = 0;
+    public PauseMenu(GraphicsDevice gd, SpriteFont font) : base(gd, font) { }
 
     public Result Update(InputManager input, AudioSystem audio)
     {
@@ -35,7 +24,7 @@ public class PauseMenu
             audio.PlaySelect();
             return Result.Resume;
         }
-        int chosen = _list.Update(input, audio, 4);
+        int chosen = Navigate(input, audio, 4);
         return chosen < 0 ? Result.None : Result.Resume + chosen;
     }
 
@@ -43,12 +32,12 @@ public class PauseMenu
     {
         int W = PixelRenderer.Width, H = PixelRenderer.Height;
         sb.Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied, SamplerState.PointClamp, null, null);
-        sb.Draw(_pixel, new Rectangle(0, 0, W, H), new Color(10, 13, 9) * 0.6f);
-        sb.Draw(_pixel, new Rectangle(W / 2 - 120, 60, 240, 1), new Color(180, 160, 100));
-        MenuList.DrawCentered(sb, _font, "PAUSED", 66, 2, new Color(244, 226, 150));
-        sb.Draw(_pixel, new Rectangle(W / 2 - 120, 94, 240, 1), new Color(180, 160, 100));
+        sb.Draw(Pixel, new Rectangle(0, 0, W, H), new Color(10, 13, 9) * 0.6f);
+        sb.Draw(Pixel, new Rectangle(W / 2 - 120, 60, 240, 1), new Color(180, 160, 100));
+        DrawCentered(sb, Font, "PAUSED", 66, 2, new Color(244, 226, 150));
+        sb.Draw(Pixel, new Rectangle(W / 2 - 120, 94, 240, 1), new Color(180, 160, 100));
 
-        _list.Draw(sb, _font, _glow, new[]
+        DrawRows(sb, new[]
         {
             "RESUME",
             combatArmed ? "MODE: COMBAT" : "MODE: EXPLORE",
