@@ -11,7 +11,7 @@ prefix="${MGFXC_WINE_PATH:-$HOME/.winemonogame}"
 sudo=""; [ "$(id -u)" = 0 ] || sudo="sudo"
 
 $sudo apt-get update -q
-DEBIAN_FRONTEND=noninteractive $sudo apt-get install -y -q --no-install-recommends wine wine64 fonts-spleen
+DEBIAN_FRONTEND=noninteractive $sudo apt-get install -y -q --no-install-recommends wine wine64 fonts-spleen fontconfig
 
 export WINEPREFIX="$prefix" WINEARCH=win64 WINEDEBUG=-all
 WINEDLLOVERRIDES="mscoree,mshtml=" wineboot -i

@@ -80,7 +80,8 @@ internal static class Harness
 internal sealed class Script : GameComponent
 {
     private readonly Queue<(float Wait, Action Act)> _steps = new();
-    private float _t;
+    // Real time, one step a frame: a slow frame's catch-up updates never press and release in one go.
+    private readonly Stopwatch _clock = Stopwatch.StartNew();
 
     public Script(Game game) : base(game)
     {
@@ -101,10 +102,9 @@ internal sealed class Script : GameComponent
 
     public override void Update(GameTime gameTime)
     {
-        _t += (float)gameTime.ElapsedGameTime.TotalSeconds;
-        while (_steps.Count > 0 && _t >= _steps.Peek().Wait)
+        if (_steps.Count > 0 && _clock.Elapsed.TotalSeconds >= _steps.Peek().Wait)
         {
-            _t = 0;
+            _clock.Restart();
             _steps.Dequeue().Act();
         }
         if (_steps.Count == 0) Game.Exit();
