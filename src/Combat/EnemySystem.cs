@@ -155,7 +155,7 @@ public class EnemySystem
     {
         WaveNumber = wave;
         _waveClearedFired = false;
-        int count = Math.Min(2 + wave, _level.EnemySpawns.Count);
+        int count = 2 + wave;
         for (int i = 0; i < count; i++)
         {
             var pos = _level.EnemySpawns[i % _level.EnemySpawns.Count];

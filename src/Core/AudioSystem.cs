@@ -77,7 +77,7 @@ public class AudioSystem : IDisposable
 
     private static SoundEffect Render(float dur, Generator g) => ToEffect(Generate(dur, g));
 
-    /// <summary>Seamless loop: crossfade the clip's last 0.35 s into its beginning.</summary>
+    /// <summary>Seamless loop: crossfade the clip's last 0.35 s into its first 0.35 s, then drop that head.</summary>
     private static SoundEffect RenderLoop(float dur, Generator g)
     {
         var samples = Generate(dur, g);
@@ -88,7 +88,7 @@ public class AudioSystem : IDisposable
             int tail = samples.Length - window + i;
             samples[tail] = samples[tail] * (1 - t) + samples[i] * t;
         }
-        return ToEffect(samples);
+        return ToEffect(samples[window..]);
     }
 
     private static float[] Generate(float dur, Generator g)

@@ -29,7 +29,7 @@ public class Level : IDisposable
         new Vector3(9f, 0f, 3f),
         new Vector3(0f, 0f, -6.5f),
         new Vector3(-8f, 0f, 16f),
-        new Vector3(8f, 0f, 20f),
+        new Vector3(8f, 0f, 16f),
     };
 
     public Level(GraphicsDevice gd)
@@ -316,6 +316,6 @@ public class Level : IDisposable
 
     public void Dispose()
     {
-        foreach (var (mesh, _, _) in _staticMeshes) mesh.Dispose();
+        foreach (var (mesh, tex, _) in _staticMeshes) { mesh.Dispose(); tex.Dispose(); }
     }
 }

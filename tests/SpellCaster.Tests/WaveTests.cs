@@ -8,7 +8,7 @@ namespace SpellCaster.Tests;
 public class WaveTests
 {
     [Fact]
-    public void SteppingIntoTheHall_ArmsAWaveOfTwoPlusTheWaveNumber_CappedBySpawnPoints()
+    public void SteppingIntoTheHall_ArmsAWaveOfTwoPlusTheWaveNumber()
     {
         using var game = Harness.StartPlaying();
         var enemies = Harness.Get<EnemySystem>(game, "_enemies");
@@ -25,7 +25,16 @@ public class WaveTests
 
         enemies.StartWave = 9;
         enemies.Peaceful = false;
-        Assert.Equal(7, enemies.Enemies.Count);
+        Assert.Equal(11, enemies.Enemies.Count);
+
+        // Every golem that sees the player in the courtyard walks toward it: no spawn lies in a collider.
+        var spawns = enemies.Enemies.Select(e => e.Position).ToArray();
+        player.Position = new Vector3(0f, 0f, 12f);
+        for (int frame = 0; frame < 10; frame++)
+            enemies.Update(1 / 60f, player);
+        var chasers = enemies.Enemies.Where(e => e.State == EnemyState.Chase).ToArray();
+        Assert.Equal(2, chasers.Length);
+        Assert.All(chasers, e => Assert.NotEqual(spawns[enemies.Enemies.IndexOf(e)], e.Position));
     }
 
     [Fact]
