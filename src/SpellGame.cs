@@ -82,8 +82,7 @@ public class SpellGame : Game
         var hudFont = Content.Load<SpriteFont>("Fonts/Hud");
 
         _pixel = new PixelRenderer(GraphicsDevice, postFx);
-        var res = new Vector2(480f, 270f);
-        _world = new WorldRenderer(GraphicsDevice, worldFx, res * 0.5f);
+        _world = new WorldRenderer(GraphicsDevice, worldFx, new Vector2(PixelRenderer.Width, PixelRenderer.Height) * 0.5f);
         _billboards = new BillboardRenderer(GraphicsDevice);
         _glowTex = ProceduralTextures.Glow(GraphicsDevice, 32);
 
@@ -194,7 +193,7 @@ public class SpellGame : Game
         _menuTime += dt;
         // Idle slow orbit so the attract mode never sits static.
         _menuCamera.Yaw = MathF.PI + 0.9f + _menuTime * 0.05f;
-        float aspect = 480f / 270f;
+        float aspect = PixelRenderer.Width / (float)PixelRenderer.Height;
         _menuCamera.Update(new Vector3(0f, 0f, 17f), dt, aspect);
 
         bool hasContinue = _hasSave && _save.Wave > 1;
@@ -252,11 +251,11 @@ public class SpellGame : Game
 
         _player.Update(dt, _input, _camera);
 
-        float aspect = 480f / 270f;
+        float aspect = PixelRenderer.Width / (float)PixelRenderer.Height;
         _camera.Update(_player.Position, dt, aspect);
 
         // Re-entering the hall arms combat once the player steps past the threshold.
-        bool pastThreshold = _player.Position.Z < 9f;
+        bool pastThreshold = _player.Position.Z < Level.HalfD;
         if (_combatArmed && _enemies.Peaceful && pastThreshold && _player.Alive)
             _enemies.Peaceful = false;
 
@@ -322,7 +321,7 @@ public class SpellGame : Game
                 break;
             case 6 when _shotTime > 4.2f:
                 _camera.Yaw = MathF.PI;
-                _camera.Update(_player.Position, 0f, 480f / 270f);
+                _camera.Update(_player.Position, 0f, PixelRenderer.Width / (float)PixelRenderer.Height);
                 _spells.Cast(4, _camera, _player);
                 _shotPhase = 7;
                 break;

@@ -43,10 +43,10 @@ public class LightManager
             var l = t.Light; l.Color *= fade; _result.Add(l);
         }
         _frame.Clear();
-        if (_result.Count > 8)
+        if (_result.Count > WorldRenderer.MaxLights)
             _result.Sort((a, b) => Vector3.DistanceSquared(a.Position, cameraPos).CompareTo(Vector3.DistanceSquared(b.Position, cameraPos)));
-        if (_result.Count > 8)
-            _result.RemoveRange(8, _result.Count - 8);
+        if (_result.Count > WorldRenderer.MaxLights)
+            _result.RemoveRange(WorldRenderer.MaxLights, _result.Count - WorldRenderer.MaxLights);
         return _result;
     }
 }

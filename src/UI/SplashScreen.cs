@@ -57,8 +57,8 @@ public class SplashScreen
     /// </summary>
     private Speck MakeSpeck(bool anywhere)
     {
-        float x = (float)_rng.NextDouble() * SpellCaster.Rendering.PixelRenderer.Width;
-        float y = anywhere ? (float)_rng.NextDouble() * SpellCaster.Rendering.PixelRenderer.Height : 274;
+        float x = (float)_rng.NextDouble() * PixelRenderer.Width;
+        float y = anywhere ? (float)_rng.NextDouble() * PixelRenderer.Height : 274;
         Color[] cs = { new(150, 190, 90), new(220, 190, 100), new(96, 140, 70) };
         return new Speck
         {
@@ -109,8 +109,8 @@ public class SplashScreen
 
     public void Draw(SpriteBatch sb)
     {
-        int W = SpellCaster.Rendering.PixelRenderer.Width;
-        int H = SpellCaster.Rendering.PixelRenderer.Height;
+        int W = PixelRenderer.Width;
+        int H = PixelRenderer.Height;
         sb.Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied, SamplerState.PointClamp, null, null);
         sb.Draw(_pixel, new Rectangle(0, 0, W, H), new Color(10, 13, 9));
 
@@ -148,9 +148,8 @@ public class SplashScreen
     private void DrawCentered(SpriteBatch sb, string text, int y, float scale, Color color)
     {
         var size = _font.MeasureString(text) * scale;
-        // 240 is half of PixelRenderer.Width, so text is centred horizontally on the low-res
-        // screen; y is the top of the text.
-        sb.DrawString(_font, text, new Vector2((int)(240 - size.X / 2), y), color, 0, Vector2.Zero, scale, SpriteEffects.None, 0);
+        // Centred horizontally on the low-res screen; y is the top of the text.
+        sb.DrawString(_font, text, new Vector2((int)(PixelRenderer.Width / 2 - size.X / 2), y), color, 0, Vector2.Zero, scale, SpriteEffects.None, 0);
     }
 
     // A small pixel-art sigil: a stepped glyph on a stand drawn out of squares.
