@@ -62,8 +62,8 @@ public class InputManager
         // Look: mouse delta (recentered) + right stick
         var look = Vector2.Zero;
         var capture = _game.IsActive && CaptureMouse;
-        var center = _game.Window.ClientBounds;
-        int cx = center.Width / 2, cy = center.Height / 2;
+        var bounds = _game.Window.ClientBounds;
+        int cx = bounds.Width / 2, cy = bounds.Height / 2;
         if (capture && !_firstFrame)
         {
             look.X = (_ms.X - cx) * MouseSensitivity;
