@@ -38,7 +38,7 @@ public class EnemySystem
     private readonly AudioSystem _audio;
     private readonly Random _rng = new();
 
-    private Mesh _body, _head, _arm;
+    private Mesh _body;
     private Texture2D _bodyTex, _mossTex;
 
     private float _respawnTimer;
@@ -65,7 +65,6 @@ public class EnemySystem
         var mb = new MeshBuilder();
         mb.AddBox(new Vector3(-0.5f, -0.5f, -0.5f), new Vector3(0.5f, 0.5f, 0.5f), 1.5f);
         _body = mb.Build(gd);
-        _head = _body; _arm = _body; // unused, kept for clarity
 
         _bodyTex = ProceduralTextures.StoneWall(gd, 32);
         _mossTex = ProceduralTextures.Leaves(gd, 32);
