@@ -254,11 +254,11 @@ public class Level : IDisposable
         skyB.AddQuad(new Vector3(-r, top, zn), new Vector3(r, top, zn), new Vector3(r, bottom, zn), new Vector3(-r, bottom, zn), 0.05f);
 
         // distant tree-line: far plane behind the courtyard plus both sides
-        forestB.AddQuad(new Vector3(18f, HalfW, zEnd + 6f), new Vector3(-18f, HalfW, zEnd + 6f),
+        forestB.AddQuad(new Vector3(18f, 13f, zEnd + 6f), new Vector3(-18f, 13f, zEnd + 6f),
                         new Vector3(-18f, 0f, zEnd + 6f), new Vector3(18f, 0f, zEnd + 6f), 0.25f);
-        forestB.AddQuad(new Vector3(-18f, HalfW, zEnd + 6f), new Vector3(-18f, HalfW, HalfD - 4f),
+        forestB.AddQuad(new Vector3(-18f, 13f, zEnd + 6f), new Vector3(-18f, 13f, HalfD - 4f),
                         new Vector3(-18f, 0f, HalfD - 4f), new Vector3(-18f, 0f, zEnd + 6f), 0.25f);
-        forestB.AddQuad(new Vector3(18f, HalfW, HalfD - 4f), new Vector3(18f, HalfW, zEnd + 6f),
+        forestB.AddQuad(new Vector3(18f, 13f, HalfD - 4f), new Vector3(18f, 13f, zEnd + 6f),
                         new Vector3(18f, 0f, zEnd + 6f), new Vector3(18f, 0f, HalfD - 4f), 0.25f);
     }
 
