@@ -146,11 +146,7 @@ public class SplashScreen
     }
 
     private void DrawCentered(SpriteBatch sb, string text, int y, float scale, Color color)
-    {
-        var size = _font.MeasureString(text) * scale;
-        // Centred horizontally on the low-res screen; y is the top of the text.
-        sb.DrawString(_font, text, new Vector2((int)(PixelRenderer.Width / 2 - size.X / 2), y), color, 0, Vector2.Zero, scale, SpriteEffects.None, 0);
-    }
+        => MenuScreen.DrawCentered(sb, _font, text, y, scale, color);
 
     // A small pixel-art sigil: a stepped glyph on a stand drawn out of squares.
     private void DrawSigil(SpriteBatch sb, int cx, int cy, Color c)
